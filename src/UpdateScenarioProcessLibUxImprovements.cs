@@ -79,7 +79,7 @@ namespace UpdateScenarioProcessLibUxImprovements
 						Guid uidEntity = new Guid(uidEntityStr);
 						result.Add(uidEntity);
 					}
-				};
+				}
 			}
 			return result;
 		}
