@@ -42,12 +42,11 @@ namespace UpdateScenarioProcessLibUxImprovements
 				ProcessSchema foundItem = processSchemaManager.FindInstanceByUId(itemUId);
 				if (foundItem != null)
 				{
-					DateTime dateTimeNow = DateTime.Now;
 					// A failure in either SaveData is logged as a warning and the loop moves on,
 					// so one bad process does not stop the rest.
 					try
 					{
-						_log.Debug(string.Format("{0} -- {1}", dateTimeNow, foundItem.Name));
+						_log.Debug(string.Format("{0} -- {1}", DateTime.Now, foundItem.Name));
 						startTimerSaveData.Invoke(startTimerInProcessMetaDataSynchronizer, new object[] { foundItem });
 						subProcessSaveData.Invoke(subProcessInProcessMetaDataSynchronizer, new object[] { foundItem });
 					}
@@ -74,10 +73,8 @@ namespace UpdateScenarioProcessLibUxImprovements
 				{
 					while (rdr.Read())
 					{
-						string uidEntityStr = rdr.GetValue(rdr.GetOrdinal("UId")).ToString();
 						// A null or non-Guid UId value throws here and ends the step.
-						Guid uidEntity = new Guid(uidEntityStr);
-						result.Add(uidEntity);
+						result.Add(new Guid(rdr.GetValue(rdr.GetOrdinal("UId")).ToString()));
 					}
 				}
 			}
